@@ -110,8 +110,8 @@ namespace DbUpdate
 				{
 					// Формирование полного пути к образцу схемы
 					string subDirPath = subDirs[i];
-					// The version name is the last path segment after the final backslash.
-					string name = subDirPath.Substring(subDirPath.LastIndexOf('\\')+1);
+					// The version name is the folder's own name, the last segment of its path.
+					string name = Path.GetFileName(subDirPath);
 					string path2 = Environment.GetFolderPath(
 						System.Environment.SpecialFolder.CommonApplicationData);
 					path2 += "\\Autodesk\\Structural\\Common Data\\";
