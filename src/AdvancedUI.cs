@@ -69,6 +69,25 @@ namespace DbUpdate
 			}
 		}
 
+		private void dstCombo_SelectedIndexChanged(object sender, System.EventArgs e)
+		{
+			Location location = Base.GetLocation(dstCombo.Text);
+
+			// As for the source, reselecting the destination already in use changes nothing.
+			if (location != null && m_dstLocation != location)
+			{
+				m_dstLocation = location;
+				dstPath.Text = m_dstLocation.Path;
+
+				UpdateUI();
+			}
+		}
+
+		private void btnCancel_Click(object sender, System.EventArgs e)
+		{
+			this.Close();
+		}
+
 		private void UpdateUI()
 		{
 			// Base.InitializeUpdate takes both locations by ref and may replace them. Update is
@@ -369,6 +388,7 @@ namespace DbUpdate
 			this.dstCombo.Name = "dstCombo";
 			this.dstCombo.Size = new System.Drawing.Size(89, 21);
 			this.dstCombo.TabIndex = 4;
+			this.dstCombo.SelectedIndexChanged += new System.EventHandler(this.dstCombo_SelectedIndexChanged);
 			// 
 			// srcFiles
 			// 
@@ -481,6 +501,7 @@ namespace DbUpdate
 			this.btnCancel.TabIndex = 13;
 			this.btnCancel.Text = "Cancel";
 			this.btnCancel.UseVisualStyleBackColor = true;
+			this.btnCancel.Click += new System.EventHandler(this.btnCancel_Click);
 			// 
 			// groupBox2
 			// 
