@@ -142,8 +142,8 @@ namespace DbUpdate
 					log.End();
 					log.End();
 				}
-				log.End();
 			}
+			log.End();
 		}
 		// Возвращает перечень дискавернутых схем
 		public static ArrayList Versions
@@ -872,6 +872,7 @@ namespace DbUpdate
 				{
 					log.StoreMsg("Target table is empty, direct copy of data from source table");
 					AppendTable( ref dst, ref src, tableName );
+					ret = true;
 				}
 				else
 				{
