@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Xml;
 using System.Xml.Linq;
 using Xunit;
 
@@ -34,7 +35,9 @@ namespace DbUpdate.Tests
 		public static string Write(string version, string fileName, params XElement[] content)
 		{
 			string path = Path.Combine(Folder(version), fileName);
-			new XElement("database", content).Save(path);
+			// Line breaks in values are kept as they are.
+			using (XmlWriter writer = XmlWriter.Create(path, new XmlWriterSettings { NewLineHandling = NewLineHandling.Entitize }))
+				new XElement("database", content).Save(writer);
 			return path;
 		}
 
@@ -45,6 +48,11 @@ namespace DbUpdate.Tests
 				fields.Split(',').Select(f => new XElement("field", new XAttribute("name", f.TrimEnd('*')),
 					new XAttribute("type", f.EndsWith("*") ? "E_MEMO" : "E_TEXT"))),
 				rows.Select(r => new XElement("row", r.Split(',').Select(v => new XElement("value", v)))));
+		}
+
+		public static XElement Property(string name, string value)
+		{
+			return new XElement("property", new XAttribute("name", name), new XAttribute("value", value));
 		}
 
 		public static string[] Rows(string path, string table)
