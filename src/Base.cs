@@ -364,13 +364,16 @@ namespace DbUpdate
 
 			log.End();
 
-			return ( src.Files.Count > 0 );
+			// A destination without a path, such as Custom before one is typed, would put the
+			// targets at the root of the drive.
+			return ( src.Files.Count > 0 && dst.Path.Length > 0 );
 		}
 
 		/// <summary>
 		/// The two databases are compared by the second column of the first row that the query
 		/// returns for the given name. Temporary result tables are deleted after reading. If the
-		/// source has no row or value, false is returned and the conversion is skipped.
+		/// source has no row or value, or the target no row, false is returned and the conversion
+		/// is skipped.
 		/// </summary>
 		public static bool QueryValue( ref DbDatabase src, ref DbDatabase trg, string tableName, string fieldName )
 		{
@@ -389,7 +392,8 @@ namespace DbUpdate
 
 						if ( trg.Query( q, ref tbl ) )
 						{
-							string code2 = trg.TableData(tbl).Row(0).FieldByIndex(1).Value.ToString();
+							DbTableRow row2 = trg.TableData(tbl).Row(0);
+							string code2 = row2 != null ? row2.FieldByIndex(1).Value.ToString() : null;
 							trg.DeleteTable( tbl );
 
 							return ( code == code2 );
@@ -908,6 +912,14 @@ namespace DbUpdate
 				if ( findname == "id" && fields.Count > 1 )
 				{
 					findname = fields[1].ToLower();
+				}
+
+				// A source table without the lookup field cannot be matched against the target rows.
+				if ( td3.FieldByName( findname ) == null )
+				{
+					log.StoreMsg("Key not found - merging skipped");
+					log.End();
+					return false;
 				}
 
 				// Составление и формирование "индекса" приемника - константная выборка в память

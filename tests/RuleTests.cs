@@ -52,8 +52,10 @@ namespace DbUpdate.Tests
 			Assert.Equal(dst.Path + "\\Shapes.xml", files["Shapes.mdb"].Target);
 			Assert.Equal(dst.Path, src.TargetPath);
 
-			Location none = null, empty = new Location("2012", Folder("2012"), "");
+			// Custom has no path until one is typed for the source.
+			Location none = null, empty = new Location("2012", Folder("2012"), ""), custom = new Location("Custom", "", "");
 			Assert.False(Base.InitializeUpdate(ref src, ref none));
+			Assert.False(Base.InitializeUpdate(ref src, ref custom));
 			Assert.False(Base.InitializeUpdate(ref none, ref dst));
 			Assert.False(Base.InitializeUpdate(ref empty, ref dst));
 		}
@@ -118,9 +120,11 @@ namespace DbUpdate.Tests
 		[Fact]
 		public void TargetIsLeftAsItWasWhenNothingIsAdded()
 		{
-			// Without its key field the table is skipped.
+			// Without its key field, in the target or in the source, the table is skipped.
 			Write(null, "Steel.xml", Table("Materials", "name", "S235"));
 			string target = Write("2011", "Steel.xml", Table("Materials", "code", "1"));
+			Write(null, "Steel2.xml", Table("Materials", "code", "1"));
+			Write("2011", "Steel2.xml", Table("Materials", "name", "S235"));
 			// Bars need HookLen and IsMetric to match, fabrics IsMetric, and both an Info table.
 			Write(null, "Bars1.xml", Table("Info", "name,value", "HookLen,10", "IsMetric,1"), Table("BarDef", "steel,diameter", "A500,16"));
 			Write("2011", "Bars1.xml", Table("Info", "name,value", "HookLen,12", "IsMetric,1"), Table("BarDef", "steel,diameter"));
@@ -128,12 +132,14 @@ namespace DbUpdate.Tests
 			Write("2011", "Bars2.xml", Table("Info", "name,value", "HookLen,10", "IsMetric,0"), Table("BarDef", "steel,diameter"));
 			Write(null, "Bars3.xml", Table("BarDef", "steel,diameter", "A500,16"));
 			Write("2011", "Bars3.xml", Table("Info", "name,value", "HookLen,10", "IsMetric,1"), Table("BarDef", "steel,diameter"));
+			Write(null, "Bars4.xml", Table("Info", "name,value", "HookLen,10", "IsMetric,1"), Table("BarDef", "steel,diameter", "A500,16"));
+			Write("2011", "Bars4.xml", Table("Info", "name,value", "IsMetric,1"), Table("BarDef", "steel,diameter"));
 			Write(null, "Nets1.xml", Table("Info", "name,value", "IsMetric,1"), Table("Reinforcing Net", "name", "Q131"));
 			Write("2011", "Nets1.xml", Table("Info", "name,value", "IsMetric,0"), Table("Reinforcing Net", "name"));
 			Write(null, "Nets2.xml", Table("Reinforcing Net", "name", "Q131"));
 			Write("2011", "Nets2.xml", Table("Info", "name,value", "IsMetric,1"), Table("Reinforcing Net", "name"));
 
-			foreach (string name in new[] { "Steel.xml", "Bars1.xml", "Bars2.xml", "Bars3.xml", "Nets1.xml", "Nets2.xml" })
+			foreach (string name in new[] { "Steel.xml", "Steel2.xml", "Bars1.xml", "Bars2.xml", "Bars3.xml", "Bars4.xml", "Nets1.xml", "Nets2.xml" })
 			{
 				string before = File.ReadAllText(Path.Combine(Folder("2011"), name));
 				Assert.False(Update(name));
