@@ -203,6 +203,8 @@ namespace DbUpdate
 			{
 				this.Show();
 			}
+
+			dlgUpdate.Dispose();
 		}
 
 		private void Settings_Shown(object sender, System.EventArgs e)

@@ -601,6 +601,7 @@ namespace DbUpdate
 									break;
 							}
 						}
+						db.Close();
 						db = null;
 						engine = null;
 

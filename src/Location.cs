@@ -72,7 +72,7 @@ namespace DbUpdate
 
 			public bool IsSource
 			{
-				get { return (m_template.Length > 0 && m_target.Length > 0); }
+				get { return (m_template.Length > 0 && !string.IsNullOrEmpty(m_target)); }
 			}
 			#endregion
 		}

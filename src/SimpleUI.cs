@@ -66,6 +66,8 @@ namespace DbUpdate
 			{
 				this.Show();
 			}
+
+			dlgUpdate.Dispose();
 		}
 
 		private void btnCancel_Click(object sender, System.EventArgs e)

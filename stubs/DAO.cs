@@ -23,6 +23,11 @@ namespace DAO
 				foreach (XElement p in XDocument.Load(stream).Root.Elements("property"))
 					Properties.Add(new Property { Name = (string)p.Attribute("name"), Value = (string)p.Attribute("value") });
 		}
+
+		// The file was read whole when it was opened, so nothing is held open.
+		public void Close()
+		{
+		}
 	}
 
 	public class DBEngineClass
