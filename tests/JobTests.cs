@@ -86,6 +86,9 @@ namespace DbUpdate.Tests
 				Control<ComboBox>(window, "dstCombo").SelectedItem = "2012";
 				Assert.Equal(Base.GetLocation("2012").Path, Control<TextBox>(window, "dstPath").Text);
 				Assert.EndsWith("|" + Base.GetLocation("2012").Path + "\\Shapes.xml", ListRows(window)[0]);
+
+				Control<Button>(window, "btnCancel").PerformClick();
+				Assert.True(window.IsDisposed);
 			}
 		}
 
