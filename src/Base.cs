@@ -283,7 +283,7 @@ namespace DbUpdate
 
 					// Формируем местоположение файла-назначения
 					file.Target = Path.ChangeExtension(
-						(string)(dst.Path + "\\" + file.Name), ".xml");
+						dst.Path + "\\" + file.Name, ".xml");
 
 					// Свойства нового файла
 					file.TargetVersion = dst.Name;
@@ -300,7 +300,7 @@ namespace DbUpdate
 
 					// Формируем местоположение файла-назначения
 					file.Target = Path.ChangeExtension(
-						(string)(dst.Path + "\\" + file.Name), ".xml");
+						dst.Path + "\\" + file.Name, ".xml");
 
 					// Свойства нового файла
 					file.TargetVersion = dst.Name;
@@ -317,7 +317,7 @@ namespace DbUpdate
 
 					// Формируем местоположение файла-назначения
 					file.Target = Path.ChangeExtension(
-						(string)(dst.Path + "\\" + file.Name), ".xml");
+						dst.Path + "\\" + file.Name, ".xml");
 
 					// Свойства нового файла
 					file.TargetVersion = dst.Name;
@@ -334,7 +334,7 @@ namespace DbUpdate
 
 					// Формируем местоположение файла-назначения
 					file.Target = Path.ChangeExtension(
-						(string)(dst.Path + "\\" + file.Name), ".xml");
+						dst.Path + "\\" + file.Name, ".xml");
 
 					// Свойства нового файла
 					file.TargetVersion = dst.Name;
@@ -351,7 +351,7 @@ namespace DbUpdate
 
 					// Формируем местоположение файла-назначения
 					file.Target = Path.ChangeExtension(
-						(string)(dst.Path + "\\" + file.Name), ".xml");
+						dst.Path + "\\" + file.Name, ".xml");
 
 					// Свойства нового файла
 					file.TargetVersion = dst.Name;
@@ -555,10 +555,8 @@ namespace DbUpdate
 
 
 					// Дополнительные действия с заголовком
-					string name = Path.GetExtension(file.Path).ToLower();
-
 					// Чтение свойств профилей
-					if ( file.Type == DatabaseType.E_PROFILES && name == ".mdb" )
+					if ( file.Type == DatabaseType.E_PROFILES && Path.GetExtension(file.Path).ToLower() == ".mdb" )
 					{
 						log.Begin("Reading mdb properties");
 
@@ -566,8 +564,7 @@ namespace DbUpdate
 						DAO.Database db = engine.OpenDatabase(file.Path, 0, 0, "");
 						for ( int i=0; i < db.Properties.Count; i++ )
 						{
-							string name2 = db.Properties[i].Name;
-							switch ( name2.ToLower() )
+							switch ( db.Properties[i].Name.ToLower() )
 							{
 								case "catalog_name":
 									dest.Header.Symbol = db.Properties[i].Value.ToString();
@@ -648,7 +645,6 @@ namespace DbUpdate
 		protected static bool Update( DatabaseType type, ref DbDatabase dest, ref DbDatabase templ )
 		{
 			bool ret = false;	// Возвращаемое значение
-			bool res = true;
 
 			log.Begin("Database structure update");
 			for ( int k = 0; k < templ.TablesCount; k++ )
@@ -698,11 +694,11 @@ namespace DbUpdate
 			{
 				case DatabaseType.E_REINFORCING_BARS:
 					dest.Header.Category = "ReinforcingBars";
-					ret |= res;
+					ret = true;
 					break;
 				case DatabaseType.E_WIRE_FABRICS:
 					dest.Header.Category = "WireFabrics";
-					ret |= res;
+					ret = true;
 					break;
 			}
 

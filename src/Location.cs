@@ -148,7 +148,7 @@ namespace DbUpdate
 			{
 				if (System.IO.Path.GetFileNameWithoutExtension(files[i].ToLower()) == fileName)
 				{
-					return (string)files[i];
+					return files[i];
 				}
 			}
 
