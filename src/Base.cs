@@ -65,26 +65,26 @@ namespace DbUpdate
 			// subfolders.
 			if ( Directory.Exists(oldPath) == true )
 			{
-				string podpPath = Environment.GetFolderPath(
+				string refPath = Environment.GetFolderPath(
 					System.Environment.SpecialFolder.CommonProgramFiles);
-				podpPath += "\\Autodesk Shared\\Structural\\Common Data\\Data";
-				if ( !Directory.Exists(podpPath) )
+				refPath += "\\Autodesk Shared\\Structural\\Common Data\\Data";
+				if ( !Directory.Exists(refPath) )
 				{
 					// An empty reference path means that no shared data folder was found.
-					podpPath = "";	// Указатель пока не ставим, после ищем
+					refPath = "";	// Указатель пока не ставим, после ищем
 				}
 
 				// Анализируем поддиректории старой схемы
 				// Файлов в директории здесь не испаользуется,
 				// т.к. по факту только две схемы: 2010 и все остальные
-				Location loc = new Location( "2010", oldPath, podpPath );
+				Location loc = new Location( "2010", oldPath, refPath );
 				m_versions.Add(loc);
 
 				// Вывод отладочной информации
 				log.StoreMsg("Version 2010 (or previous)");
 				log.Begin();
 				log.StoreMsg("Location: " + oldPath);
-				log.StoreMsg("Reference path: " + podpPath);
+				log.StoreMsg("Reference path: " + refPath);
 				log.Begin("Files count: " + loc.Files.Count);
 				for ( int i=0; i < loc.Files.Count; i++ )
 				{
@@ -112,24 +112,24 @@ namespace DbUpdate
 					string subDirPath = subDirs[i];
 					// The version name is the folder's own name, the last segment of its path.
 					string name = Path.GetFileName(subDirPath);
-					string path2 = Environment.GetFolderPath(
+					string refPath = Environment.GetFolderPath(
 						System.Environment.SpecialFolder.CommonApplicationData);
-					path2 += "\\Autodesk\\Structural\\Common Data\\";
-					path2 += name;
-					if ( !Directory.Exists(path2) )
+					refPath += "\\Autodesk\\Structural\\Common Data\\";
+					refPath += name;
+					if ( !Directory.Exists(refPath) )
 					{
-						path2 = "";	// Указатель пока не ставим, после ищем
+						refPath = "";	// Указатель пока не ставим, после ищем
 					}
 
 					// Анализируем поддиректорию
-					Location loc = new Location( name, subDirPath, path2 );
+					Location loc = new Location( name, subDirPath, refPath );
 					m_versions.Add(loc);
 
 					// Вывод отладочной информации
 					log.StoreMsg("Version " + name);
 					log.Begin();
 					log.StoreMsg("Location: " + subDirPath);
-					log.StoreMsg("Reference path: " + path2);
+					log.StoreMsg("Reference path: " + refPath);
 					log.Begin("Files count: " + loc.Files.Count);
 					for ( int j=0; j < loc.Files.Count; j++ )
 					{
@@ -407,7 +407,7 @@ namespace DbUpdate
 		// Выполняет обновление базы
 		public static bool Update( ref Location.File file )
 		{
-			bool existed = false;
+			bool changed = false;
 
 			log.Begin("Updating database: " + Path.GetFileName(file.Path));
 			log.StoreMsg("Type: " + file.Type);
@@ -527,7 +527,7 @@ namespace DbUpdate
 				else
 				{
 					// A newly created file always has to be saved, even if merging adds no rows.
-					existed = true;
+					changed = true;
 					log.StoreMsg("Creating target file: " + file.Target);
 					dest.Create(file.Target);
 
@@ -541,7 +541,7 @@ namespace DbUpdate
 						templ.Source.SequentialAccess = false;
 						templ.Source.FilePath = file.Template;
 
-						existed |= Update( file.Type, ref dest, ref templ );
+						changed |= Update( file.Type, ref dest, ref templ );
 
 						System.Runtime.InteropServices.Marshal.ReleaseComObject(templ);
 						templ = null;
@@ -550,7 +550,7 @@ namespace DbUpdate
 					{
 						log.StoreMsg("Template file does NOT exists: " + file.Template);
 						log.StoreMsg("Using source file as a database structure template");
-						existed |= Update( file.Type, ref dest, ref src );
+						changed |= Update( file.Type, ref dest, ref src );
 					}
 
 
@@ -618,10 +618,10 @@ namespace DbUpdate
 				}
 
 				// Слияние
-				existed |= Merge( file.Type, ref dest, ref src );
+				changed |= Merge( file.Type, ref dest, ref src );
 
 				// An existing target with no added rows is not rewritten.
-				if ( existed )
+				if ( changed )
 				{
 					// Сохраняем
 					dest.Save(file.Target);
@@ -638,7 +638,7 @@ namespace DbUpdate
 
 			log.End();
 
-			return existed;
+			return changed;
 		}
 
 		// Обновляет структуру БД
@@ -652,24 +652,24 @@ namespace DbUpdate
 				string tableName = templ.TableName(k);
 
 				// Описатели записей
-				DbTableDescr td1 = templ.TableDescrByName( tableName );
-				DbTableDescr td2 = dest.TableDescrByName( tableName );
+				DbTableDescr tdTempl = templ.TableDescrByName( tableName );
+				DbTableDescr tdDest = dest.TableDescrByName( tableName );
 
 				// Добавление таблицы, если нет
-				if ( td2 == null )
+				if ( tdDest == null )
 				{
 					dest.CreateTable( tableName );
-					td2 = dest.TableDescrByName( tableName );
+					tdDest = dest.TableDescrByName( tableName );
 					log.StoreMsg("Table created: " + tableName);
 				}
 
 				// Добавляем записи, если нет
-				for ( int i = 0; i < td1.FieldsCount; i++ )
+				for ( int i = 0; i < tdTempl.FieldsCount; i++ )
 				{
-					IDbFieldDescr fd = td1.FieldByIndex(i);
-					if ( td2.FieldByName(fd.Name) == null )
+					IDbFieldDescr fd = tdTempl.FieldByIndex(i);
+					if ( tdDest.FieldByName(fd.Name) == null )
 					{
-						td2.CreateField( fd.Name, fd.Type );
+						tdDest.CreateField( fd.Name, fd.Type );
 						log.StoreMsg("Field created: " + fd.Name + ", " + fd.Type);
 					}
 				}
@@ -748,10 +748,10 @@ namespace DbUpdate
 		// columns - имена полей, по которым сравниваем, rows - номера строк-кандидатов
 		protected static int FindRow( ref DbDatabase dst, ref DbTableRow srcRow, string tableName, List<string> columns, List<int> rows )
 		{
-			// td4 supplies the field types so that memo fields can be normalised before
+			// tdDst supplies the field types so that memo fields can be normalised before
 			// comparison.
-			DbTableData td2 = dst.TableData( tableName );
-			DbTableDescr td4 = dst.TableDescr( tableName );
+			DbTableData tdtDst = dst.TableData( tableName );
+			DbTableDescr tdDst = dst.TableDescr( tableName );
 
 			// Числа строк, которые нужно сравнивать
 			for ( int i=0; i < rows.Count; i++ )
@@ -759,7 +759,7 @@ namespace DbUpdate
 				int index = rows[i];
 
 				// Сравниваемая строка dst
-				DbTableRow row = td2.Row( index );
+				DbTableRow row = tdtDst.Row( index );
 
 				// Поиск первой строки, аналогичной row1 (ключу)
 				// Сравниваем имя и размер - ключ. Если это
@@ -778,7 +778,7 @@ namespace DbUpdate
 						string v2 = f2.Value.ToString();
 
 						// Устранение переносов строк
-						if (td4.FieldByName(columns[j]).Type == FieldType.E_MEMO)
+						if (tdDst.FieldByName(columns[j]).Type == FieldType.E_MEMO)
 						{
 							v1 = v1.Replace("\r", "");
 							v1 = v1.Replace("\n", "");
@@ -831,19 +831,19 @@ namespace DbUpdate
 			keyStr += "]";
 			log.StoreMsg("Search index: " + keyStr);
 
-			DbTableData td2 = dst.TableData( tableName );
-			DbTableDescr td4 = dst.TableDescr( tableName );
+			DbTableData tdtDst = dst.TableData( tableName );
+			DbTableDescr tdDst = dst.TableDescr( tableName );
 			// The target is checked first. A table absent from the template structure is never
 			// merged.
-			if ( td2 == null || td4 == null )
+			if ( tdtDst == null || tdDst == null )
 			{
 				log.StoreMsg("No table in template structure - merging skipped");
 				log.End();
 				return false;
 			}
-			DbTableData td1 = src.TableData( tableName );
-			DbTableDescr td3 = src.TableDescr( tableName );
-			if ( td1 == null || td3 == null )
+			DbTableData tdtSrc = src.TableData( tableName );
+			DbTableDescr tdSrc = src.TableDescr( tableName );
+			if ( tdtSrc == null || tdSrc == null )
 			{
 				log.StoreMsg("No table in source database - merging skipped");
 				log.End();
@@ -853,12 +853,12 @@ namespace DbUpdate
 			// Проверка того, что таблица адекватна - в ней есть ключевые поля
 			if (key.Count()>0)
 			{
-				bool know = true;
+				bool hasKey = true;
 				for ( int k=0; k < key.Count(); k++ )
 				{
-					know &= ( td4.FieldByName( key[k] ) != null );
+					hasKey &= ( tdDst.FieldByName( key[k] ) != null );
 				}
-				if ( !know )
+				if ( !hasKey )
 				{
 					log.StoreMsg("Key not found - merging skipped");
 					log.End();
@@ -867,9 +867,9 @@ namespace DbUpdate
 			}
 
 			// Отдаем предпочтение моментальному копированию
-			if ( td2.RowsCount == 0 )
+			if ( tdtDst.RowsCount == 0 )
 			{
-				if ( td1.RowsCount > 0 )
+				if ( tdtSrc.RowsCount > 0 )
 				{
 					log.StoreMsg("Target table is empty, direct copy of data from source table");
 					AppendTable( ref dst, ref src, tableName );
@@ -898,9 +898,9 @@ namespace DbUpdate
 				}
 				else
 				{
-					for (int i = 0; i < td4.FieldsCount; i++)
+					for (int i = 0; i < tdDst.FieldsCount; i++)
 					{
-						fields.Add( td4.FieldByIndex(i).Name );
+						fields.Add( tdDst.FieldByIndex(i).Name );
 					}
 				}
 
@@ -912,7 +912,7 @@ namespace DbUpdate
 				}
 
 				// A source table without the lookup field cannot be matched against the target rows.
-				if ( td3.FieldByName( findname ) == null )
+				if ( tdSrc.FieldByName( findname ) == null )
 				{
 					log.StoreMsg("Key not found - merging skipped");
 					log.End();
@@ -924,12 +924,12 @@ namespace DbUpdate
 				NamedDictionary idx = new NamedDictionary();
 				// The index maps the lowercased value to a list of target row numbers. A name that
 				// occurs several times keeps all of its rows, for example "w8x10" -> [3, 17].
-				for ( int i = 0; i < td2.RowsCount; i++ )
+				for ( int i = 0; i < tdtDst.RowsCount; i++ )
 				{
 					// The index is built once, before any rows are added. Rows appended later in
 					// this call are never candidates, so duplicates inside the source are all
 					// added.
-					string str = td2.Row(i).FieldByName(findname).Value.ToString().ToLower();
+					string str = tdtDst.Row(i).FieldByName(findname).Value.ToString().ToLower();
 					if ( idx.Contains(str) )
 					{
 						idx[str].Add( i );
@@ -942,9 +942,9 @@ namespace DbUpdate
 				}
 
 				// Сравнение строк
-				for ( int i = 0; i < td1.RowsCount; i++ )
+				for ( int i = 0; i < tdtSrc.RowsCount; i++ )
 				{
-					row = td1.Row(i);
+					row = tdtSrc.Row(i);
 
 					// В качестве идентификатора будет имя строки
 					string name = row.FieldByName(findname).Value.ToString().ToLower();
@@ -961,7 +961,7 @@ namespace DbUpdate
 						if ( foundIndex < 0 )
 						{
 							// Only the numbers of missing rows are gathered here. Adding is
-							// deferred so that td2 does not change while it is being searched.
+							// deferred so that tdtDst does not change while it is being searched.
 							rows.Add(i);
 						}
 					}
@@ -974,17 +974,17 @@ namespace DbUpdate
 					if (events != null)
 						events.DoEvents();
 				}
-				log.StoreMsg("Total rows in source table: " + td1.RowsCount);
-				log.StoreMsg("Total rows in target table: " + td2.RowsCount);
+				log.StoreMsg("Total rows in source table: " + tdtSrc.RowsCount);
+				log.StoreMsg("Total rows in target table: " + tdtDst.RowsCount);
 
 				// Добавляем строки, которые не нашли
 				if ( rows.Count > 0 )
 				{
 					for ( int k=0; k < rows.Count; k++ )
 					{
-						row = td1.Row( rows[k] );
+						row = tdtSrc.Row( rows[k] );
 
-						DbTableRow row2 = td2.AddRow();
+						DbTableRow row2 = tdtDst.AddRow();
 
 						// Формируем строку - копируем её
 						string s = "Row added: {";
@@ -994,9 +994,9 @@ namespace DbUpdate
 						// value of the new row.
 						for ( int l=0; l < row2.FieldsCount; l++ )
 						{
-							string fieldName = td4.FieldByIndex(l).Name;
+							string fieldName = tdDst.FieldByIndex(l).Name;
 							fieldName = fieldName.ToLower();
-							IDbFieldDescr fd1 = td3.FieldByName( fieldName );
+							IDbFieldDescr fd1 = tdSrc.FieldByName( fieldName );
 							if ( fd1 != null )
 							{
 								row2.FieldByIndex(l).Value =
