@@ -10,22 +10,22 @@ namespace DbUpdate
         /// </summary>
         public static List<string> GetFilesRecursive(string path)
         {
-            List<string> addMeList = new List<string>();
-            Stack<string> inner = new Stack<string>();
-            inner.Push(path);
-            while (inner.Count > 0)
+            List<string> files = new List<string>();
+            Stack<string> dirs = new Stack<string>();
+            dirs.Push(path);
+            while (dirs.Count > 0)
             {
-                string internalPath = inner.Pop();
+                string dir = dirs.Pop();
                 // A directory that throws is skipped silently, along with everything below it.
                 try
                 {
-                    addMeList.AddRange(Directory.GetFiles(internalPath, "*.*"));
-                    foreach (string d in Directory.GetDirectories(internalPath))
-                        inner.Push(d);
+                    files.AddRange(Directory.GetFiles(dir, "*.*"));
+                    foreach (string d in Directory.GetDirectories(dir))
+                        dirs.Push(d);
                 }
                 catch { }
             }
-            return addMeList;
+            return files;
         }
     }
 }

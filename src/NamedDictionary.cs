@@ -17,9 +17,9 @@ namespace DbUpdate
             get { return (List<int>)Dictionary[key]; }
             set { Dictionary[key] = value; }
         }
-        public void Add(string key, List<int> phoneNumber)
+        public void Add(string key, List<int> rows)
         {
-            Dictionary.Add(key, phoneNumber);
+            Dictionary.Add(key, rows);
         }
         public bool Contains(string key)
         {
