@@ -59,7 +59,7 @@ namespace DbUpdate
 			Location location = Base.GetLocation(srcCombo.Text);
 
 			// Reselecting the entry already in use does not rebuild the list. The same holds when
-			// Settings_Shown sets srcCombo.Text to the location it has just assigned.
+			// AdvancedUI_Shown sets srcCombo.Text to the location it has just assigned.
 			if (location != null && m_srcLocation != location)
 			{
 				m_srcLocation = location;
@@ -153,7 +153,7 @@ namespace DbUpdate
 		{
 			if(chkMaterials.Checked)
 			{
-				// The guard keeps the list free of duplicates, because Settings_Shown fills
+				// The guard keeps the list free of duplicates, because AdvancedUI_Shown fills
 				// m_visibleItems before it sets the check boxes.
 				if(!m_visibleItems.Contains(Base.DatabaseType.E_MATERIALS))
 				{
@@ -189,7 +189,7 @@ namespace DbUpdate
 		/// The form is hidden while the update dialog runs. OK closes it; any other result shows it
 		/// again.
 		/// </summary>
-		private void button1_Click(object sender, System.EventArgs e)
+		private void btnUpdate_Click(object sender, System.EventArgs e)
 		{
 			this.Hide();
 
@@ -207,7 +207,7 @@ namespace DbUpdate
 			dlgUpdate.Dispose();
 		}
 
-		private void Settings_Shown(object sender, System.EventArgs e)
+		private void AdvancedUI_Shown(object sender, System.EventArgs e)
 		{
 			// The form is painted before Base.Initialize runs so it is not left blank meanwhile.
 			this.Refresh();
@@ -493,7 +493,7 @@ namespace DbUpdate
 			this.btnUpdate.TabIndex = 12;
 			this.btnUpdate.Text = "Update";
 			this.btnUpdate.UseVisualStyleBackColor = true;
-			this.btnUpdate.Click += new System.EventHandler(this.button1_Click);
+			this.btnUpdate.Click += new System.EventHandler(this.btnUpdate_Click);
 			// 
 			// btnCancel
 			// 
@@ -560,7 +560,7 @@ namespace DbUpdate
 			this.Name = "AdvancedUI";
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
 			this.Text = "Database update wizzard - advanced";
-			this.Shown += new System.EventHandler(this.Settings_Shown);
+			this.Shown += new System.EventHandler(this.AdvancedUI_Shown);
 			this.groupBox2.ResumeLayout(false);
 			this.groupBox2.PerformLayout();
 			this.groupBox3.ResumeLayout(false);
